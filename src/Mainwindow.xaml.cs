@@ -20,6 +20,7 @@ using System.Reflection;
 using LDeviceInstaller.Util;
 using System.Windows.Data;
 using System.Management;
+using System.Net;
 using System.Security.Principal;
 
 namespace LDeviceInstaller
@@ -569,6 +570,72 @@ namespace LDeviceInstaller
                 SID = "";
             }
             return SID;
+        }
+        #endregion
+
+        #region Helpers for the screens
+        public static void LogEvent(string message)
+        {
+            Trace.TraceInformation(message);
+        }
+
+        /// <summary>
+        /// True when an HTTP request to the ServerAddress resource gets an answer, even an error
+        /// status, within five seconds. False when there is no such resource or no answer.
+        /// </summary>
+        public static bool IsServerRunning()
+        {
+            string serverAddress = Application.Current.TryFindResource("ServerAddress") as string;
+            if (serverAddress == null)
+            {
+                return false;
+            }
+
+            try
+            {
+                WebRequest request = WebRequest.Create(serverAddress);
+                request.Timeout = 5000;
+                using (request.GetResponse())
+                {
+                    return true;
+                }
+            }
+            catch (Exception e)
+            {
+                LogEvent("IsServerRunning: " + e.Message);
+                WebException webException = e as WebException;
+                return webException != null && webException.Response != null;
+            }
+        }
+
+        /// <summary>
+        /// True when a file in the folder named by HKLM\SOFTWARE\Calbelia\Capture value InstallDir
+        /// is in use, that is cannot be opened for exclusive access. False when the value or the
+        /// folder is missing.
+        /// </summary>
+        public static bool IsFileLocked()
+        {
+            string installDir = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Calbelia\Capture", "InstallDir", null) as string;
+            if (string.IsNullOrEmpty(installDir) || !Directory.Exists(installDir))
+            {
+                return false;
+            }
+
+            foreach (string file in Directory.GetFiles(installDir))
+            {
+                try
+                {
+                    using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None))
+                    {
+                    }
+                }
+                catch (IOException)
+                {
+                    LogEvent("IsFileLocked: in use: " + file);
+                    return true;
+                }
+            }
+            return false;
         }
         #endregion
     }
