@@ -391,6 +391,9 @@ namespace LDeviceInstaller
                 }
             }
 
+            // The install page reaches InstallInProgress through this window.
+            MyInstallScreen.CoreWindow = this;
+
             // Global page control handlers
             MySplashScreen.PageClosedCallback += new PageClosedEventHandler(MySplashScreen_Closed);
             MyWelcomeScreen.PageClosedCallback += new PageClosedEventHandler(MyWelcomeScreen_Closed);

@@ -73,7 +73,8 @@ namespace LDeviceInstaller.Pages
 
         private void FadeInStoryboard_Completed(object sender, EventArgs e)
         {
-    
+            // The page lies above the others, so it takes clicks only once it is shown.
+            IsHitTestVisible = true;
         }
 
         private void FadeOutStoryboard_Completed(object sender, EventArgs e)

@@ -24,6 +24,8 @@ namespace LDeviceInstaller.Pages
         {
             InitializeComponent();
             FadeInStoryboard = this.TryFindResource("FadeInStoryboard") as Storyboard;
+            _closeInstallerTimer.Tick += new EventHandler(CloseInstaller_Ticked);
+            _closeInstallerTimer.Interval = TimeSpan.FromMinutes(1);
         }
 
         public void Run()
