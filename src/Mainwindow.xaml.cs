@@ -279,7 +279,7 @@ namespace LDeviceInstaller
                         foreach (Match m in platMatch)
                         {
                             GroupCollection gp = m.Groups;
-                            Regex exSub = new Regex(string.Format("%{0}%", gp[1].Value));
+                            Regex exSub = new Regex(string.Format("%{0}%", Regex.Escape(gp[1].Value)));
 
                             // Find direct "string" reference or Brush reference.
                             string strSubVal = this.TryFindResource(gp[1].Value) as string;
@@ -288,7 +288,7 @@ namespace LDeviceInstaller
                             if (strSubVal == null)
                                 strSubVal = gp[1].Value;
                             // If no value, show substitution.
-                            s.Text = exSub.Replace(s.Text, strSubVal);
+                            s.Text = exSub.Replace(s.Text, strSubVal.Replace("$", "$$"));
                         }
 
                         // Set value to special inline enabled binding for this.
@@ -317,7 +317,9 @@ namespace LDeviceInstaller
                                 if (s.Text != null && s.Text.Contains(bInline))
                                 {
                                     Span spanInline = new Span();
-                                    Queue<string> qInline = new Queue<string>(s.Text.Split(new string[] { bInline }, StringSplitOptions.None));
+                                    // Splitting on every name at once, with the names kept as their own
+                                    // pieces, gives one span that binds all of them.
+                                    Queue<string> qInline = new Queue<string>(Regex.Split(s.Text, "(" + string.Join("|", bindingProperties) + ")"));
                                     while (qInline.Count > 0)
                                     {
                                         spanInline.Inlines.Add(qInline.Dequeue());
@@ -325,7 +327,7 @@ namespace LDeviceInstaller
                                         {
                                             // Add Inline Run using binding
                                             Run runInline = new Run();
-                                            Binding b = new Binding(bInline);
+                                            Binding b = new Binding(qInline.Dequeue());
                                             b.Source = this;
                                             b.Mode = BindingMode.OneWay;
                                             runInline.SetBinding(Run.TextProperty, b);
@@ -337,6 +339,7 @@ namespace LDeviceInstaller
                                     // The span is stored under the string's key plus "Inline",
                                     // next to the plain text.
                                     rd.Add(s.Key + "Inline", spanInline);
+                                    break;
                                 }
 
                             }

@@ -100,9 +100,8 @@ namespace LDeviceInstaller.Pages
         {
             if (FadeOutStoryboard != null)
             {
-                // Hit testing is left on during the fade-out, so a second click can call Begin
-                // again and restart the storyboard.
-                this.IsHitTestVisible = true;
+                // Hit testing is off during the fade-out, so a second click can't restart it.
+                this.IsHitTestVisible = false;
                 FadeOutStoryboard.Begin();
             }
         }

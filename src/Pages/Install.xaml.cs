@@ -138,9 +138,10 @@ namespace LDeviceInstaller.Pages
             // Thread bound Win32 UI event.
             Dispatcher.BeginInvoke((Action)(() =>
             {
-                // ProcessName is name without the extension...
+                // ProcessName is name without the extension. An app whose row could not be built
+                // has none, and Remove then leaves the list as it is.
                 var processToRemove = AppsThatMustClose
-                                                .Where(x => x.ExeName.Equals(closedProcess.ProcessName)).First();
+                                                .Where(x => x.ExeName.Equals(closedProcess.ProcessName)).FirstOrDefault();
 
                 AppsThatMustClose.Remove(processToRemove);
 

@@ -46,7 +46,7 @@ namespace LDeviceInstaller.Pages
             MainWindow.LogEvent("LWS_UnInstall: btn_Install_Click: user wants to proceed with LWS uninstallation and then GarlanixCapture install");
             if (FadeOutStoryboard != null)
             {
-                this.IsHitTestVisible = true;
+                this.IsHitTestVisible = false;
                 // The owner learns of the user's choice only through PageClosedCallback, which is
                 // raised when this storyboard completes.
                 FadeOutStoryboard.Begin();

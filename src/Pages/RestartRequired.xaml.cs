@@ -97,7 +97,7 @@ namespace LDeviceInstaller.Pages
         {
             if (FadeOutStoryboard != null)
             {
-                this.IsHitTestVisible = true;
+                this.IsHitTestVisible = false;
                 FadeOutStoryboard.Begin();
             }
         }
