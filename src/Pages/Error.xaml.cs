@@ -85,7 +85,7 @@ namespace LDeviceInstaller.Pages
         private void btn_Okay_Click(object sender, RoutedEventArgs e)
         {
             // Exits with code 0, even though this is the error screen.
-            Environment.Exit(0);
+            Environment.Exit((int)ExitCodes.Success);
         }
 
     }

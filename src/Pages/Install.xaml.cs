@@ -310,7 +310,7 @@ namespace LDeviceInstaller.Pages
         private void btn_Quit(object sender, RoutedEventArgs e)
         {
             // Exits the process immediately with code 3.
-            Environment.Exit(3);
+            Environment.Exit((int)ExitCodes.QuitTryLater);
         }
     }
 }
