@@ -273,10 +273,10 @@ namespace LDeviceInstaller
                         // The pattern matches lazily, so "%a% and %b%" yields a and b separately.
                         // A name that does not resolve to a string resource stays in the text
                         // without its markers: "%Foo%" becomes "Foo".
-                        Regex regExIntString = new Regex("%(.+?)%");
-                        MatchCollection platMatch = regExIntString.Matches(s.Text);
+                        Regex regExResourceName = new Regex("%(.+?)%");
+                        MatchCollection resourceMatches = regExResourceName.Matches(s.Text);
 
-                        foreach (Match m in platMatch)
+                        foreach (Match m in resourceMatches)
                         {
                             GroupCollection gp = m.Groups;
                             Regex exSub = new Regex(string.Format("%{0}%", Regex.Escape(gp[1].Value)));
@@ -561,13 +561,13 @@ namespace LDeviceInstaller
             {
                 var wmiQuery = "SELECT * FROM Win32_ComputerSystem";
                 ManagementObjectSearcher searcher = new ManagementObjectSearcher(wmiQuery);
-                ManagementObjectCollection TheCollectionOfUsers = searcher.Get();
-                foreach (ManagementObject envVar in TheCollectionOfUsers)
+                ManagementObjectCollection computerSystems = searcher.Get();
+                foreach (ManagementObject computerSystem in computerSystems)
                 {
-                    string TheUserNameToUse = envVar["username"].ToString();
-                    NTAccount f = new NTAccount(TheUserNameToUse);
-                    SecurityIdentifier s = (SecurityIdentifier)f.Translate(typeof(SecurityIdentifier));
-                    SID = s.ToString();
+                    string userName = computerSystem["username"].ToString();
+                    NTAccount account = new NTAccount(userName);
+                    SecurityIdentifier identifier = (SecurityIdentifier)account.Translate(typeof(SecurityIdentifier));
+                    SID = identifier.ToString();
                 }
 
             }

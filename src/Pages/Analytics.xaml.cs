@@ -68,11 +68,11 @@ namespace LDeviceInstaller.Pages
 
         private void Privacy_Policy_Click(object sender, MouseButtonEventArgs e)
         {
-            string scriptPath = System.Windows.Application.Current.TryFindResource("PrivacyPolicyPage") as string;
+            string privacyPolicyPage = System.Windows.Application.Current.TryFindResource("PrivacyPolicyPage") as string;
 
-            if (scriptPath != null)
+            if (privacyPolicyPage != null)
             {
-                SystemUtility.ExecuteProcessUnElevated(scriptPath, "", "");
+                SystemUtility.ExecuteProcessUnElevated(privacyPolicyPage, "", "");
             }
 
             e.Handled = true;

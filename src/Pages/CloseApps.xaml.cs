@@ -26,14 +26,14 @@ namespace LDeviceInstaller.Pages
         private Storyboard FadeInStoryboard;
         private Storyboard FadeOutStoryboard;
 
-        private RegistryKey _HKCURestartRegistryKey;
+        private RegistryKey _HKLMRestartRegistryKey;
 
         //=====================================================================
         // REG KEYS
         string _registryPath = @"SOFTWARE\Calbelia\Capture\Restart";
         string _registryName = "Enabled";
 
-        DispatcherTimer _increaseCountTimer = new DispatcherTimer();
+        DispatcherTimer _retryMessageTimer = new DispatcherTimer();
       
 
         public CloseApps()
@@ -44,9 +44,9 @@ namespace LDeviceInstaller.Pages
 
             // The timer only hides the retry message again; it does not re-check the locked files
             // by itself.
-            _increaseCountTimer.Tick += IncreaseCountTimer_Elapsed;
+            _retryMessageTimer.Tick += RetryMessageTimer_Elapsed;
             // The retry message stays up for three seconds before the original prompt returns.
-            _increaseCountTimer.Interval = TimeSpan.FromSeconds(3);
+            _retryMessageTimer.Interval = TimeSpan.FromSeconds(3);
         }
 
         //=========================================================================================
@@ -71,7 +71,7 @@ namespace LDeviceInstaller.Pages
                 MainWindow.LogEvent("Close Apps: btn_Yes_Share_Click: file is not locked, continue installation");
 
                 // file is unlocked, we can move on with the installation
-                _increaseCountTimer.Stop();
+                _retryMessageTimer.Stop();
                 AdvanceToInstall(true);
             } 
             else
@@ -84,7 +84,7 @@ namespace LDeviceInstaller.Pages
 
                 // Start on a running DispatcherTimer restarts its interval, so repeated clicks
                 // keep the message up for a full three seconds after the last one.
-                _increaseCountTimer.Start();
+                _retryMessageTimer.Start();
             }
         }
 
@@ -123,11 +123,11 @@ namespace LDeviceInstaller.Pages
             this.IsHitTestVisible = true;
         }
 
-        private void IncreaseCountTimer_Elapsed(object sender, EventArgs e)
+        private void RetryMessageTimer_Elapsed(object sender, EventArgs e)
         {
             // Stopping first makes the tick one-shot, so the messages swap back once per failed
             // retry.
-            _increaseCountTimer.Stop();
+            _retryMessageTimer.Stop();
             closeAppMsg.Visibility = Visibility.Visible;
             closeAppMsg2.Visibility = Visibility.Hidden;
         }

@@ -79,12 +79,12 @@ namespace LDeviceInstaller.Pages
                 // below swallows it.
                 string value = key.GetValue(keyName, "") as string;
 
-                var proc1 = new Process()
+                var process = new Process()
                 {
                     StartInfo = { FileName = value }
                 };
 
-                proc1.Start();
+                process.Start();
             }
             catch
             {

@@ -49,7 +49,7 @@ namespace LDeviceInstaller.Pages
         /// Once installing starts, after one minute this swaps in the "Still installing" texts. It
         /// is stopped again if the blocking list becomes non-empty.
         /// </summary>
-        private DispatcherTimer _increaseCountTimer = new DispatcherTimer();
+        private DispatcherTimer _stillInstallingTimer = new DispatcherTimer();
 
         public ICoreUI CoreWindow
         {
@@ -96,8 +96,8 @@ namespace LDeviceInstaller.Pages
             FadeInStoryboard = InstallGrid.TryFindResource("FadeInStoryboard") as Storyboard;
             FadeOutStoryboard = InstallGrid.TryFindResource("FadeOutStoryboard") as Storyboard;
             LoadingRotationStoryboard = InstallCircle.TryFindResource("LoadingRotationStoryboard") as Storyboard;
-            _increaseCountTimer.Tick += new EventHandler(IncreaseCountTimer_Elapsed);
-            _increaseCountTimer.Interval = TimeSpan.FromMinutes(1);
+            _stillInstallingTimer.Tick += new EventHandler(StillInstallingTimer_Elapsed);
+            _stillInstallingTimer.Interval = TimeSpan.FromMinutes(1);
           }
 
         private void Instance_InstallDoneCallback()
@@ -116,7 +116,7 @@ namespace LDeviceInstaller.Pages
         {
             if (AppsThatMustClose.Count == 0)
             {
-                _increaseCountTimer.Start();
+                _stillInstallingTimer.Start();
 
                 if (!MutexHelper.RegisterMessage(MutexHelper.Messages.Install_Started))
                 {
@@ -127,7 +127,7 @@ namespace LDeviceInstaller.Pages
             }
             else
             {
-                _increaseCountTimer.Stop();
+                _stillInstallingTimer.Stop();
             }
         }
 
@@ -189,13 +189,13 @@ namespace LDeviceInstaller.Pages
                             {
                                 try
                                 {
-                                    var process = System.Diagnostics.Process.GetProcessesByName(appName);
+                                    var processes = System.Diagnostics.Process.GetProcessesByName(appName);
 
                                     // Hmmm.  Apps closed between the
                                     // plugin installer returning the
                                     // result and the execution of
                                     // the below line.
-                                    if (process.Length == 0 || process[0] == null)
+                                    if (processes.Length == 0 || processes[0] == null)
                                     {
                                         continue;
                                     }
@@ -203,15 +203,15 @@ namespace LDeviceInstaller.Pages
                                     var runningExe = new RunningExe(appName);
 
                                     // Exited only fires when EnableRaisingEvents is set.
-                                    process[0].EnableRaisingEvents = true;
-                                    process[0].Exited += new EventHandler(OnProcessExited);
-                                    _monitoredProcesses.Add(process[0]);
+                                    processes[0].EnableRaisingEvents = true;
+                                    processes[0].Exited += new EventHandler(OnProcessExited);
+                                    _monitoredProcesses.Add(processes[0]);
 
                                     // MainModule can throw for processes this installer can't
                                     // inspect. The inner catch then skips the row but keeps the
                                     // other apps.
-                                    runningExe.DisplayName = process[0].MainModule.FileVersionInfo.FileDescription;
-                                    var icon = System.Drawing.Icon.ExtractAssociatedIcon(process[0].MainModule.FileName).ToBitmap().GetHbitmap();
+                                    runningExe.DisplayName = processes[0].MainModule.FileVersionInfo.FileDescription;
+                                    var icon = System.Drawing.Icon.ExtractAssociatedIcon(processes[0].MainModule.FileName).ToBitmap().GetHbitmap();
                                     var wpfIcon = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(icon, IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
 
                                     runningExe.Icon = new ImageBrush(wpfIcon);
@@ -250,7 +250,7 @@ namespace LDeviceInstaller.Pages
                 }
 
                 CoreWindow.Actual.InstallInProgress = true;
-                _increaseCountTimer.Start();
+                _stillInstallingTimer.Start();
             }
             else
             {
@@ -276,7 +276,7 @@ namespace LDeviceInstaller.Pages
             CoreWindow.Actual.InstallInProgress = false;
         }
 
-        private void IncreaseCountTimer_Elapsed(object sender, EventArgs e)
+        private void StillInstallingTimer_Elapsed(object sender, EventArgs e)
         {
             tb_Installing.Visibility = Visibility.Hidden;
             tb_Installing2.Visibility = Visibility.Visible;

@@ -20,10 +20,7 @@ namespace LDeviceInstaller.Pages
         private Storyboard FadeInStoryboard;
         private Storyboard FadeOutStoryboard;
 
-        /// <summary>
-        /// Despite the HKCU name, the key opened in the constructor lives under HKEY_LOCAL_MACHINE.
-        /// </summary>
-        private RegistryKey _HKCURestartRegistryKey;
+        private RegistryKey _HKLMRestartRegistryKey;
 
 
         //=====================================================================
@@ -50,7 +47,7 @@ namespace LDeviceInstaller.Pages
             // CreateSubKey opens the key if it exists or creates it. Writing under
             // HKEY_LOCAL_MACHINE normally requires administrator rights, and a failure here throws
             // out of the constructor.
-            _HKCURestartRegistryKey = Registry.LocalMachine.CreateSubKey(_registryPath, RegistryKeyPermissionCheck.ReadWriteSubTree);
+            _HKLMRestartRegistryKey = Registry.LocalMachine.CreateSubKey(_registryPath, RegistryKeyPermissionCheck.ReadWriteSubTree);
         }
 
         //=========================================================================================
@@ -66,12 +63,12 @@ namespace LDeviceInstaller.Pages
 
         private void btn_Yes_Share_Click(object sender, RoutedEventArgs e)
         {
-            MainWindow.LogEvent("Restart: btn_Yes_Share_Click: user wants to restart later: _HKCURestartRegistryKey = " + _HKCURestartRegistryKey);
+            MainWindow.LogEvent("Restart: btn_Yes_Share_Click: user wants to restart later: _HKLMRestartRegistryKey = " + _HKLMRestartRegistryKey);
             // The null check skips writing the value when the key could not be opened, and the app
             // still shuts down.
-            if(_HKCURestartRegistryKey != null)
+            if(_HKLMRestartRegistryKey != null)
             {
-                _HKCURestartRegistryKey.SetValue(_registryName, "0");
+                _HKLMRestartRegistryKey.SetValue(_registryName, "0");
             }
             // The process exits right after the value is written. Acting on the restart flag is
             // left to whatever reads it later.
@@ -80,11 +77,11 @@ namespace LDeviceInstaller.Pages
 
         private void btn_No_Share_Click(object sender, RoutedEventArgs e)
         {
-            MainWindow.LogEvent("Restart: btn_No_Share_Click: user wants to restart now: _HKCURestartRegistryKey = " + _HKCURestartRegistryKey);
-            if (_HKCURestartRegistryKey != null)
+            MainWindow.LogEvent("Restart: btn_No_Share_Click: user wants to restart now: _HKLMRestartRegistryKey = " + _HKLMRestartRegistryKey);
+            if (_HKLMRestartRegistryKey != null)
             {
                 // "1" records that the user chose to restart now.
-                _HKCURestartRegistryKey.SetValue(_registryName, "1");
+                _HKLMRestartRegistryKey.SetValue(_registryName, "1");
             }
             App.Current.Shutdown();
         }
