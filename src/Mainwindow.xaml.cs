@@ -197,15 +197,14 @@ namespace LDeviceInstaller
             // Load the string localization.
             string stringAssemblyDirectory;
             string stringRunDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            string dataBinDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
             string stringAssemblyRuntimeFC = string.Format(@"{0}\Strings\{1}", stringRunDir, cultureObject.FullNameCode);
             string stringAssemblyRuntimeLC = string.Format(@"{0}\Strings\{1}", stringRunDir, cultureObject.LanguageCode);
             string stringAssemblyRuntimeEN = string.Format(@"{0}\Strings\{1}", stringRunDir, "en");
 
-            string stringAssemblyLocalizationFC = string.Format(@"{0}\Resources\Strings\{1}", dataBinDir, cultureObject.FullNameCode);
-            string stringAssemblyLocalizationLC = string.Format(@"{0}\Resources\Strings\{1}", dataBinDir, cultureObject.LanguageCode);
-            string stringAssemblyLocalizationEN = string.Format(@"{0}\Resources\Strings\{1}", dataBinDir, "en");
+            string stringAssemblyLocalizationFC = string.Format(@"{0}\Resources\Strings\{1}", stringRunDir, cultureObject.FullNameCode);
+            string stringAssemblyLocalizationLC = string.Format(@"{0}\Resources\Strings\{1}", stringRunDir, cultureObject.LanguageCode);
+            string stringAssemblyLocalizationEN = string.Format(@"{0}\Resources\Strings\{1}", stringRunDir, "en");
 
             // The candidate folders are listed most specific first: the full culture code, then
             // the language code, then English. Each is tried under Strings and then under
@@ -333,8 +332,6 @@ namespace LDeviceInstaller
                                             runInline.SetBinding(Run.TextProperty, b);
                                             spanInline.Inlines.Add(runInline);
                                         }
-                                        TextBox t = new TextBox();
-                                        t.Text = spanInline.ToString();
                                     }
                                     // The span is stored under the string's key plus "Inline",
                                     // next to the plain text.

@@ -67,13 +67,12 @@ namespace LDeviceInstaller.Pages
         {
             try
             {
-                Microsoft.Win32.RegistryKey key = null;
                 string subkey = @"SOFTWARE\Calbelia\FenleRix";
                 string keyName = "Shortcuts";
 
                 // CreateSubKey opens the key under HKLM, or creates it if it is absent. It only
                 // reads the value here.
-                key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(subkey, Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
+                Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(subkey, Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
 
                 // A missing value gives an empty file name. Starting that throws, and the catch
                 // below swallows it.
